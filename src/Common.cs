@@ -245,6 +245,7 @@ namespace CNVRegionReport
 			this._generated       = analysis._generated;
 			this._algName         = analysis._algName;
 			this._algVersion      = analysis._algVersion;
+			this._algOriginalName = analysis._algOriginalName;
             this._dateOfGeneration = analysis._dateOfGeneration;
 
 			this._alg             = analysis._alg;
