@@ -20,8 +20,7 @@ namespace CNVRegionReport.Tests
             string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             string workspace = Directory.CreateDirectory(Path.Combine(root, "Workspace")).FullName;
             cnvFolder = Directory.CreateDirectory(Path.Combine(root, "CNV")).FullName;
-            string settings = Path.Combine(new DirectoryInfo(Application.UserAppDataPath).Parent.FullName, "UserSettings.XML");
-            File.WriteAllText(settings, "<configuration><appSettings><add key=\"Workspace0\" value=\"" + workspace + "\" /></appSettings></configuration>");
+            ReportHost.Program.RecordWorkspace(workspace);
         }
 
         [Fact]
