@@ -484,7 +484,7 @@ namespace CNVRegionReport
         /// <summary>
         /// Each region adds three markers: its start, its stop and stop+1, each named
         /// p&lt;chr&gt;-&lt;position&gt;. Example: chr 5, 100 to 200 gives p5-100, p5-200 and
-        /// p5-201. Regions shared between samples repeat the same markers.
+        /// p5-201. A marker that an earlier region already added is written once.
         /// </summary>
         private void CreatePLINKMapFile(IReportInformation reportData)
         {
@@ -503,6 +503,7 @@ namespace CNVRegionReport
                     MessageBox.Show("Aborting - CNV analysis file has not been chosen.");
                 }
 
+                HashSet<string> writtenMarkers = new HashSet<string>();
                 for (int j = 0; j < sampleTable.NumberOfRows(); j++)
                 {
                     if (reportData.SampleIncluded(j))
@@ -548,10 +549,15 @@ namespace CNVRegionReport
                                     sb.Append("0");
                                     sb.Append("\t");
                                     sb.Append(region.Stop + 1);
-                                    // The first two markers end with an explicit newline and the
-                                    // third gets WriteLine's, so every region takes exactly three
-                                    // lines.
-                                    tw.WriteLine(sb.ToString());
+                                    // A marker's name fixes its whole line, so a repeated line is
+                                    // a repeated marker name.
+                                    foreach (string marker in sb.ToString().Split('\n'))
+                                    {
+                                        if (writtenMarkers.Add(marker))
+                                        {
+                                            tw.WriteLine(marker);
+                                        }
+                                    }
                                 }
                             }
                         }

@@ -85,9 +85,12 @@ namespace CNVRegionReport.Tests
                 "S2\tS2\t2\t300\t400\t3\t50.2\t0\t",
             }, File.ReadAllLines(Path.Combine(dir, "Demo.cnv")));
             Assert.Equal(new string[] { "S1\tS1\t0\t0\t1\t1", "S2\tS2\t0\t0\t2\t2", "S3\tS3\t0\t0\tU\t2" }, File.ReadAllLines(Path.Combine(dir, "Demo.fam")));
-            string[] map = File.ReadAllLines(Path.Combine(dir, "Demo.cnv.map"));
-            Assert.Equal(9, map.Length);
-            Assert.Equal(new string[] { "1\tp1-100\t0\t100", "1\tp1-200\t0\t200", "1\tp1-201\t0\t201" }, new string[] { map[0], map[1], map[2] });
+            // S2's region has S1's second region's bounds: its markers are written once.
+            Assert.Equal(new string[]
+            {
+                "1\tp1-100\t0\t100", "1\tp1-200\t0\t200", "1\tp1-201\t0\t201",
+                "2\tp2-300\t0\t300", "2\tp2-400\t0\t400", "2\tp2-401\t0\t401",
+            }, File.ReadAllLines(Path.Combine(dir, "Demo.cnv.map")));
             string script = File.ReadAllText(Path.Combine(dir, "Demo.script"));
             Assert.StartsWith("--cnv-list Demo.cnv\n--fam Demo.fam\n--map Demo.cnv.map\n", script);
             Assert.Contains("--cnv-intersect intersect.txt\n--cnv-exclude exclude.txt\n", script);
