@@ -259,11 +259,10 @@ namespace CNVRegionReport
                                 }
                             }
 
-                            // Uses the row index rather than a running count of included samples,
-                            // so with excluded rows before it the value can pass 100; zero
-                            // included samples would divide by zero but the loop never reaches
-                            // here then.
-                            reportData.UpdateProgressPercent((j + 1) * 100 / numberOfIncludedSamples);
+                            // Counts the included samples with results so far, so the value
+                            // stays within 100; zero included samples would divide by zero but
+                            // the loop never reaches here then.
+                            reportData.UpdateProgressPercent((totalSamplesIncluded + 1) * 100 / numberOfIncludedSamples);
                             totalSamplesIncluded++;
                         }
                     }
@@ -321,14 +320,16 @@ namespace CNVRegionReport
                 string header = "FID\tIID\tCHR\tBP1\tBP2\tTYPE\tSCORE\tSITES";
                 tw.WriteLine(header);
                 int totalSamplesIncluded = 0;
+                int numberOfIncludedSampleProgress = 0;
                 for (int j = 0; j < sampleTable.NumberOfRows(); j++)
                 {
                     if (reportData.SampleIncluded(j))
                     {
+                        numberOfIncludedSampleProgress++;
                         string sampleId = sampleTable.GetSampleData(j, "Sample ID") as string;
 
                         reportData.UpdateProgressMessage("Writing sample " + sampleId + " output to: " + reportData.Filename);
-                        reportData.UpdateProgressPercent((j + 1) * 100 / numberOfIncludedSamples);
+                        reportData.UpdateProgressPercent(numberOfIncludedSampleProgress * 100 / numberOfIncludedSamples);
 
                         //check if the sample has cnv analysis results
                         if (cnvAnalysis[sampleId] != null)
@@ -395,10 +396,12 @@ namespace CNVRegionReport
                     MessageBox.Show("Aborting - CNV analysis file has not been chosen.");
                 }
 
+                int numberOfIncludedSampleProgress = 0;
                 for (int j = 0; j < sampleTable.NumberOfRows(); j++)
                 {
                     if (reportData.SampleIncluded(j))
                     {
+                        numberOfIncludedSampleProgress++;
                         string sampleId = sampleTable.GetSampleData(j, "Sample ID") as string;
 
                         string gender = sampleTable.GetSampleData(j, "Gender") as string;
@@ -461,7 +464,7 @@ namespace CNVRegionReport
                         }
 
                         reportData.UpdateProgressMessage("Writing sample " + sampleId + " output to: " + reportData.Filename);
-                        reportData.UpdateProgressPercent((j + 1) * 100 / numberOfIncludedSamples);
+                        reportData.UpdateProgressPercent(numberOfIncludedSampleProgress * 100 / numberOfIncludedSamples);
 
                         StringBuilder sb = new StringBuilder();
                         sb.Append(sampleId);
@@ -504,13 +507,15 @@ namespace CNVRegionReport
                 }
 
                 HashSet<string> writtenMarkers = new HashSet<string>();
+                int numberOfIncludedSampleProgress = 0;
                 for (int j = 0; j < sampleTable.NumberOfRows(); j++)
                 {
                     if (reportData.SampleIncluded(j))
                     {
+                        numberOfIncludedSampleProgress++;
                         string sampleId = sampleTable.GetSampleData(j, "Sample ID") as string;
                         reportData.UpdateProgressMessage("Writing sample " + sampleId + " output to: " + reportData.Filename);
-                        reportData.UpdateProgressPercent((j + 1) * 100 / numberOfIncludedSamples);
+                        reportData.UpdateProgressPercent(numberOfIncludedSampleProgress * 100 / numberOfIncludedSamples);
 
                         //check if the sample has cnv analysis results
                         if (cnvAnalysis[sampleId] != null)
