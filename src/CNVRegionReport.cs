@@ -132,9 +132,9 @@ namespace CNVRegionReport
 
             if (props.RunPLINKCNVInputReport)
             {
-                // Format ddMMyy_hhmm uses a 12-hour clock, so two runs twelve hours apart on the
-                // same day map to the same folder and its files are overwritten.
-                string datestamp = System.DateTime.Now.ToString("ddMMyy_hhmm");
+                // Format ddMMyy_HHmm uses a 24-hour clock; two runs in the same minute map to
+                // the same folder and its files are overwritten.
+                string datestamp = System.DateTime.Now.ToString("ddMMyy_HHmm");
                 string subdir = Path.Combine(dir, "PLINK_CNV_" + datestamp);
                 Directory.CreateDirectory(subdir);
 
