@@ -628,7 +628,7 @@ namespace CNVRegionReport
             {
                 StringBuilder sb = new StringBuilder();
                 string plinkpath = props.PLINKPath;
-                sb.Append(plinkpath + " --script " + new FileInfo(plinkScriptFile).Name + "\n");
+                sb.Append("\"" + plinkpath + "\" --script " + new FileInfo(plinkScriptFile).Name + "\n");
                 // pause keeps the console window open so the user can read the tool's output.
                 sb.Append("\npause\n");
                 tw.WriteLine(sb.ToString());

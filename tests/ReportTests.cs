@@ -95,7 +95,7 @@ namespace CNVRegionReport.Tests
             Assert.StartsWith("--cnv-list Demo.cnv\n--fam Demo.fam\n--map Demo.cnv.map\n", script);
             Assert.Contains("--cnv-intersect intersect.txt\n--cnv-exclude exclude.txt\n", script);
             Assert.DoesNotContain("--cnv-subset", script);
-            Assert.StartsWith("/opt/plink/plink --script Demo.script\n", File.ReadAllText(Path.Combine(dir, "Demo.bat")));
+            Assert.StartsWith("\"/opt/plink/plink\" --script Demo.script\n", File.ReadAllText(Path.Combine(dir, "Demo.bat")));
             Assert.StartsWith("plink --script Demo.script\n", File.ReadAllText(Path.Combine(dir, "Demo.sh")));
             Assert.True(File.Exists(Path.Combine(dir, "intersect.txt")));
             Assert.True(File.Exists(Path.Combine(dir, "exclude.txt")));
