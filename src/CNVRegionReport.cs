@@ -595,9 +595,8 @@ namespace CNVRegionReport
                 sb.Append("--cnv-verbose-report-regions\n");
 
 
-                // An option is added only when the file exists now, while CopyContentFiles copies
-                // on a non-empty path alone, so a missing file is dropped here but makes the copy
-                // throw.
+                // An option is added only when the file exists now, and CopyContentFiles copies
+                // on the same terms, so a missing file is left out of both.
                 if (!string.IsNullOrEmpty(props.RegionIntersectFile) && File.Exists(props.RegionIntersectFile))
                 {
                     sb.Append("--cnv-intersect " + new FileInfo(props.RegionIntersectFile).Name + "\n");
@@ -654,21 +653,21 @@ namespace CNVRegionReport
         private void CopyContentFiles(IReportInformation reportData)
         {
             string dir = new FileInfo(plinkScriptFile).DirectoryName;
-            if (!string.IsNullOrEmpty(props.RegionExcludeFile))
+            if (!string.IsNullOrEmpty(props.RegionExcludeFile) && File.Exists(props.RegionExcludeFile))
             {
                 FileInfo fi = new FileInfo(props.RegionExcludeFile);
                 string outputFile = Path.Combine(dir, fi.Name);
                 File.Copy(props.RegionExcludeFile, outputFile, true);
             }
 
-            if (!string.IsNullOrEmpty(props.RegionIntersectFile))
+            if (!string.IsNullOrEmpty(props.RegionIntersectFile) && File.Exists(props.RegionIntersectFile))
             {
                 FileInfo fi = new FileInfo(props.RegionIntersectFile);
                 string outputFile = Path.Combine(dir, fi.Name);
                 File.Copy(props.RegionIntersectFile, outputFile, true);
             }
 
-            if (!string.IsNullOrEmpty(props.GeneSubsetFile))
+            if (!string.IsNullOrEmpty(props.GeneSubsetFile) && File.Exists(props.GeneSubsetFile))
             {
                 FileInfo fi = new FileInfo(props.GeneSubsetFile);
                 string outputFile = Path.Combine(dir, fi.Name);
