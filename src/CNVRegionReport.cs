@@ -645,7 +645,8 @@ namespace CNVRegionReport
                 // script works outside Windows.
                 string plinkpath = "plink";
                 sb.Append(plinkpath + " --script " + new FileInfo(plinkScriptFile).Name + "\n");
-                sb.Append("\npause\n");
+                // The shell has no pause; reading a line keeps the terminal open the same way.
+                sb.Append("\necho \"Press Enter to continue . . .\"\nread dummy\n");
                 tw.WriteLine(sb.ToString());
             }
         }
