@@ -272,8 +272,8 @@ namespace CNVRegionReport
                 // attribute throws here. For a repeated key, the last entry wins.
                 if (nodes[i].Attributes[CNVFile.KeyTag] != null)
                 {
-                    key = nodes[i].Attributes[CNVFile.KeyTag].Value.ToString();
-                    val = nodes[i].Attributes[CNVFile.ValueTag].Value.ToString();
+                    key = nodes[i].Attributes[CNVFile.KeyTag].Value;
+                    val = nodes[i].Attributes[CNVFile.ValueTag].Value;
                     valueList[key] = val;
                 }
             } // end for

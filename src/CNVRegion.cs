@@ -67,7 +67,7 @@ namespace CNVRegionReport
             }
             set
             {
-                this._confidence = (float ) value;
+                this._confidence = value;
             }
         }
 
