@@ -221,7 +221,6 @@ namespace CNVRegionReport
 
         public string GetCNVFilePath()
         {
-            string filePath = string.Empty;
             // UserSettings.XML is read from the parent of the per-version user app-data folder.
             DirectoryInfo userPath = new DirectoryInfo(Application.UserAppDataPath);
             string fileName = userPath.Parent.FullName + Path.DirectorySeparatorChar + "UserSettings.XML";
@@ -252,8 +251,7 @@ namespace CNVRegionReport
 
             // Empty when the folder has no .bin files. Callers test for this before using the
             // path.
-            filePath = fName;
-            return filePath;
+            return fName;
         }
 
         private void LoadConfigFile(string fileName)

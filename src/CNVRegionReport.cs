@@ -621,13 +621,10 @@ namespace CNVRegionReport
 
         public void CreatePLINKBatchFile(IReportInformation reportData)
         {
-            string filepath = plinkBatchFile;
-
-            using (TextWriter tw = new StreamWriter(filepath, false))
+            using (TextWriter tw = new StreamWriter(plinkBatchFile, false))
             {
                 StringBuilder sb = new StringBuilder();
-                string plinkpath = props.PLINKPath;
-                sb.Append("\"" + plinkpath + "\" --script " + new FileInfo(plinkScriptFile).Name + "\n");
+                sb.Append("\"" + props.PLINKPath + "\" --script " + new FileInfo(plinkScriptFile).Name + "\n");
                 // pause keeps the console window open so the user can read the tool's output.
                 sb.Append("\npause\n");
                 tw.WriteLine(sb.ToString());
@@ -636,9 +633,7 @@ namespace CNVRegionReport
 
         public void CreatePLINKShellScript(IReportInformation reportData)
         {
-            string filepath = plinkShellScriptFile;
-
-            using (TextWriter tw = new StreamWriter(filepath, false))
+            using (TextWriter tw = new StreamWriter(plinkShellScriptFile, false))
             {
                 StringBuilder sb = new StringBuilder();
                 // Uses plain "plink" from the search path rather than the configured path, so the
