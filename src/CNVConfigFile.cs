@@ -18,8 +18,8 @@ namespace CNVRegionReport
         private bool runAlleleSpecificCNVReport = false;
         
         public string configPath;
-        private System.Configuration.KeyValueConfigurationCollection appSettings;
-		private System.Configuration.Configuration config;
+        private KeyValueConfigurationCollection appSettings;
+		private Configuration config;
 
         private string cnvAnalysisFile = string.Empty;
         private bool runStandardCNVReport = true;

@@ -134,7 +134,7 @@ namespace CNVRegionReport
             {
                 // Format ddMMyy_HHmm uses a 24-hour clock; two runs in the same minute map to
                 // the same folder and its files are overwritten.
-                string datestamp = System.DateTime.Now.ToString("ddMMyy_HHmm");
+                string datestamp = DateTime.Now.ToString("ddMMyy_HHmm");
                 string subdir = Path.Combine(dir, "PLINK_CNV_" + datestamp);
                 Directory.CreateDirectory(subdir);
 
@@ -270,7 +270,7 @@ namespace CNVRegionReport
 
                 if (totalSamplesIncluded == 0)
                 {
-                    System.Windows.Forms.MessageBox.Show("Aborting - No samples w/ active CNV analysis results were chosen.");
+                    MessageBox.Show("Aborting - No samples w/ active CNV analysis results were chosen.");
                 }
             }
         }
@@ -370,7 +370,7 @@ namespace CNVRegionReport
 
                 if (totalSamplesIncluded == 0)
                 {
-                    System.Windows.Forms.MessageBox.Show("Aborting - No samples w/ active CNV analysis results were chosen.");
+                    MessageBox.Show("Aborting - No samples w/ active CNV analysis results were chosen.");
                 }
             }
         }
