@@ -855,15 +855,15 @@ namespace CNVRegionReport
             }
             else if (cn >= 0.5 && cn < 1.5)
             {
-                float norm = 0.0f;
-                float tumor = 1.0f;
+                float normA = 0.0f;
+                float normB = 1.0f;
 
                 // Both densities share one spread, so comparing them is the same as asking whether
                 // baf is nearer 0 or 1; a tie at 0.5 goes to B-.
-                double normValue = dnorm(baf, norm, SD);
-                double tumorValue = dnorm(baf, tumor, SD);
+                double normAValue = dnorm(baf, normA, SD);
+                double normBValue = dnorm(baf, normB, SD);
 
-                if (normValue > tumorValue)
+                if (normAValue > normBValue)
                 {
                     cnGtype = "A-";
                 }
